@@ -42,7 +42,7 @@ namespace KUService
         CheckAndCreate(pathDir);
         //write the "back slash" (e.g. C:\public\) as separator
         //into the path string
-        pathDir += "\\";
+        pathDir += Path.DirectorySeparatorChar;
         }
 
         #region Create xml (use For KU test)
@@ -87,8 +87,8 @@ namespace KUService
         private bool IsInsideFolder(string file)
         {
             string baseFull = Path.GetFullPath(pathDir);
-            if (!baseFull.EndsWith("\\"))
-                baseFull += "\\";
+            if (!baseFull.EndsWith(Path.DirectorySeparatorChar.ToString()))
+                baseFull += Path.DirectorySeparatorChar;
             string fileFull = Path.GetFullPath(file);
             return fileFull.StartsWith(baseFull, StringComparison.OrdinalIgnoreCase);
         }
