@@ -36,6 +36,13 @@ ku '<a>1</a>' t1 > /dev/null; ku '<b/>' t1 > /dev/null
 check "two documents under one name are numbered .001 and .002 in the default folder" \
     '[ "$(cat "c:\\shared/t1-$today.001.xml")" = "<a>1</a>" ] && [ "$(cat "c:\\shared/t1-$today.002.xml")" = "<b/>" ]'
 
+# rounds of twenty calls at once under one name: each call keeps its own file
+for r in $(seq 10); do
+    calls=(); for i in $(seq 20); do ku "<n>$r.$i</n>" t2 > /dev/null & calls+=($!); done; wait "${calls[@]}"
+done
+check "documents sent at once under one name are all kept" \
+    '[ "$(grep -h . c:\\shared/t2-$today.*.xml | sort -u | wc -l)" = 200 ]'
+
 printf '[other]\ndir=wrong\n[ Path ]\n DIR = %s/out \n' "$work" > 'C:\My.ini'
 ku '<c/>' rep > /dev/null
 check "C:\\My.ini [path] dir names the folder" \

@@ -20,6 +20,8 @@ namespace KUService
         public DataSet dataSet = new DataSet();
         IniFile INI = null;
         string pathDir = string.Empty;
+        //one request at a time picks a free name and creates its file
+        static readonly object fileLock = new object();
 
         public KUService1()
         {
@@ -50,9 +52,10 @@ namespace KUService
         public void KU(string str,string tname)
         {
             //---------------------------Get date
-            string strdate=DateTime.Now.Day.ToString();
-            string strmonth=DateTime.Now.Month.ToString();
-            string stryear=DateTime.Now.Year.ToString();
+            DateTime now=DateTime.Now;
+            string strdate=now.Day.ToString();
+            string strmonth=now.Month.ToString();
+            string stryear=now.Year.ToString();
             if(strdate.Length==1)strdate="0"+strdate;
             if(strmonth.Length==1)strmonth="0"+strmonth;
 
@@ -62,26 +65,29 @@ namespace KUService
                 throw new ArgumentException("Invalid name.", "tname");
             string suffix = "";
             int num = 2;
-            while (File.Exists(s + ".xml") == true)
+            lock (fileLock)
             {
-                if (num < 10)
-                    suffix = ".00" + num.ToString();
-                else
+                while (File.Exists(s + ".xml") == true)
                 {
-                    if (num < 100)
-                        suffix = ".0" + num.ToString();
+                    if (num < 10)
+                        suffix = ".00" + num.ToString();
                     else
-                        suffix = "." + num.ToString();
+                    {
+                        if (num < 100)
+                            suffix = ".0" + num.ToString();
+                        else
+                            suffix = "." + num.ToString();
+                    }
+                    s = pathDir + Path.GetFileNameWithoutExtension(s) + suffix;
+                    num += 1;
                 }
-                s = pathDir + Path.GetFileNameWithoutExtension(s) + suffix;
-                num += 1;
+                s += ".xml";
+                //------------Create file by initial name and write the xml
+                FileStream fs = new FileStream(s, FileMode.Create, FileAccess.Write);
+                byte[] tmp = Encoding.UTF8.GetBytes(str);
+                fs.Write(tmp, 0, tmp.Length);
+                fs.Close();
             }
-            s += ".xml";
-            //------------Create file by initial name and write the xml
-            FileStream fs = new FileStream(s, FileMode.Create, FileAccess.Write);
-            byte[] tmp = Encoding.UTF8.GetBytes(str);
-            fs.Write(tmp, 0, tmp.Length);
-            fs.Close();
         }
 
         private bool IsInsideFolder(string file)
