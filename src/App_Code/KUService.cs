@@ -65,6 +65,7 @@ namespace KUService
                 throw new ArgumentException("Invalid name.", "tname");
             string suffix = "";
             int num = 2;
+            FileStream fs;
             lock (fileLock)
             {
                 while (File.Exists(s + ".xml") == true)
@@ -83,11 +84,11 @@ namespace KUService
                 }
                 s += ".xml";
                 //------------Create file by initial name and write the xml
-                FileStream fs = new FileStream(s, FileMode.Create, FileAccess.Write);
-                byte[] tmp = Encoding.UTF8.GetBytes(str);
-                fs.Write(tmp, 0, tmp.Length);
-                fs.Close();
+                fs = new FileStream(s, FileMode.Create, FileAccess.Write);
             }
+            byte[] tmp = Encoding.UTF8.GetBytes(str);
+            fs.Write(tmp, 0, tmp.Length);
+            fs.Close();
         }
 
         private bool IsInsideFolder(string file)
