@@ -106,11 +106,11 @@ namespace KUService
             //------------Create New md5
             MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
             //convert input string to byte
-            byte[] data = System.Text.Encoding.UTF8.GetBytes(input);
+            byte[] data = Encoding.UTF8.GetBytes(input);
             //create md5 hash
             data = md5.ComputeHash(data);
             //Create new StringBuilder
-            StringBuilder sBuilder = new System.Text.StringBuilder();
+            StringBuilder sBuilder = new StringBuilder();
             foreach(byte b in data)
                 sBuilder.Append(b.ToString("x2").ToLower());
             //Return MD5
